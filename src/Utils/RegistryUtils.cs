@@ -6,7 +6,7 @@ namespace ELVIREN.MeldaZa.BackupInstaller.Utils;
 public static class RegistryUtils
 {
     // support new publisher name and legacy name for backward compatibility / migration
-    private static readonly string[] Publishers = new[] { "Pacific Research Group", "AlriVan" };
+    private static readonly string[] Publishers = new[] { NewPublisher, LegacyPublisher };
     private const string NewPublisher = "Pacific Research Group";
     private const string LegacyPublisher = "AlriVan";
 
