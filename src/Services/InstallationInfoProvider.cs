@@ -22,38 +22,37 @@ namespace ELVIREN.MeldaZa.BackupInstaller.Services
                  Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
                  "AlriVan",
                 "settings.json");
-            string bigId = "", application = "";
 
-            var ins= new InstallationInfo
+            var info = new InstallationInfo
             {
                 MacId = macId,
                 MachineName = machineName,
                 Version = version,
                 Mode = mode,
-                BigId = bigId,
-                Application = application
+                BigId = "",
+                Application = ""
             };
 
             // Without a settings file, BigId and Application stay empty strings rather than null.
             if (!File.Exists(settingsPath))
-                return ins;
+                return info;
 
             // Any read or parse failure is swallowed, leaving the empty defaults, so a corrupt
             // settings file never stops info collection.
             try
             {
-                var condata = File.ReadAllText(settingsPath);
-                var set = JsonConvert.DeserializeObject<AlriVanSettings>(condata);
+                var json = File.ReadAllText(settingsPath);
+                var settings = JsonConvert.DeserializeObject<AlriVanSettings>(json);
 
                 // A JSON "null" document deserializes to null; the null-conditional keeps the
                 // empty-string defaults.
-                ins.BigId = set?.AccountID ?? "";
-                ins.Application = set?.ApplicationName ?? "";
+                info.BigId = settings?.AccountID ?? "";
+                info.Application = settings?.ApplicationName ?? "";
             }
             catch
             {
             }
-            return ins;
+            return info;
         }
 
         /// <summary>
